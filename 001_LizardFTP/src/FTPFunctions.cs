@@ -236,7 +236,7 @@ namespace LizardFTP
 			{
 				//Set up FTP Request
 				ftpRequest = 
-					(FtpWebRequest)WebRequest.Create(FTPServer + "/" + newDirectory);
+					(FtpWebRequest)WebRequest.Create("ftp://" + FTPServer + "/" + newDirectory);
 				ftpRequest.Credentials = new NetworkCredential(UserName, Password);
 				ftpRequest.UseBinary = true;
 				ftpRequest.UsePassive = PassiveMode;
@@ -267,7 +267,7 @@ namespace LizardFTP
 
 				//Setup FTP Client
 				ftpRequest =
-					(FtpWebRequest)WebRequest.Create(FTPServer + "/" + fileName);
+					(FtpWebRequest)WebRequest.Create("ftp://" + FTPServer + "/" + fileName);
 				ftpRequest.Credentials = new NetworkCredential(UserName, Password);
 				ftpRequest.UseBinary = true;
 				ftpRequest.UsePassive = PassiveMode;
@@ -280,12 +280,12 @@ namespace LizardFTP
 				ftpStream = ftpResponse.GetResponseStream();
 				StreamReader streamReader = new StreamReader(ftpStream);
 
-				// The result is null if reading fails, but "" if the request itself fails; either
-				// way ErrorMessage holds the exception text.
+				// The MDTM answer is carried by the response itself, not by its (empty) stream.
+				// The result is "" if the request fails, and ErrorMessage holds the exception text.
 				string timestamp = null;
 				try
 				{
-					timestamp = streamReader.ReadToEnd();
+					timestamp = ftpResponse.LastModified.ToString();
 				}
 				catch (Exception ex)
 				{
@@ -313,7 +313,7 @@ namespace LizardFTP
 
 				//Setup FTP Client
 				ftpRequest =
-					(FtpWebRequest)WebRequest.Create(FTPServer + "/" + fileName);
+					(FtpWebRequest)WebRequest.Create("ftp://" + FTPServer + "/" + fileName);
 				ftpRequest.Credentials = new NetworkCredential(UserName, Password);
 				ftpRequest.UseBinary = true;
 				ftpRequest.UsePassive = PassiveMode;
@@ -326,15 +326,12 @@ namespace LizardFTP
 				ftpStream = ftpResponse.GetResponseStream();
 				StreamReader streamReader = new StreamReader(ftpStream);
 
-				// The result stays null when the stream is empty or reading fails, but is "" when
-				// the request itself fails.
+				// The SIZE answer is carried by the response itself, not by its (empty) stream.
+				// The result is "" when the request fails.
 				string fileInfo = null;
 				try
 				{
-					while (streamReader.Peek() != -1)
-					{
-						fileInfo = streamReader.ReadToEnd();
-					}
+					fileInfo = ftpResponse.ContentLength.ToString();
 				}
 				catch (Exception ex)
 				{
@@ -362,7 +359,7 @@ namespace LizardFTP
 
 				//Setup FTP CLient
 				ftpRequest =
-					(FtpWebRequest)WebRequest.Create(FTPServer + "/" + directory);
+					(FtpWebRequest)WebRequest.Create("ftp://" + FTPServer + "/" + directory);
 				ftpRequest.Credentials = new NetworkCredential(UserName, Password);
 				ftpRequest.UseBinary = true;
 				ftpRequest.UsePassive = PassiveMode;
@@ -428,7 +425,7 @@ namespace LizardFTP
 
 				//Setup FTP Client
 				ftpRequest =
-					(FtpWebRequest)WebRequest.Create(FTPServer + "/" + directory);
+					(FtpWebRequest)WebRequest.Create("ftp://" + FTPServer + "/" + directory);
 				ftpRequest.Credentials = new NetworkCredential(UserName, Password);
 				ftpRequest.UseBinary = true;
 				ftpRequest.UsePassive = PassiveMode;
