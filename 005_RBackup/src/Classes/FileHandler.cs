@@ -259,7 +259,7 @@ namespace RBackup.Classes
         }
     }       
           
-    public class FileItem
+    public partial class FileItem
     {
         private string m_Path;
 

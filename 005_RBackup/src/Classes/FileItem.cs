@@ -4,42 +4,15 @@ namespace RBackup.Classes
 {
     /// <summary>
     /// Describes one locally backed-up file as stored in the local database: its path, checksum,
-    /// size and last write time. The upload check compares these against the current file.
+    /// size and last write time. The upload check compares these against the current file. The
+    /// other members stand with the list item in FileHandler.cs.
     /// </summary>
-    public class FileItem
+    public partial class FileItem
     {
         public int ID
         {
             get;
             set;
-        }
-
-        public string Path
-        {
-            get;
-            set;
-        }
-
-        public long CRCCount
-        {
-            get;
-            set;
-        }
-
-        public long Size
-        {
-            get;
-            set;
-        }
-
-        public DateTime LastModified
-        {
-            get;
-            set;
-        }
-
-        public FileItem()
-        {
         }
     }
 }

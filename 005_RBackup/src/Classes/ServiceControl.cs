@@ -81,7 +81,7 @@ namespace RBackup.Classes
                 {
                     // Errors go to the system event log under the source "RBack" rather than to
                     // the caller.
-                    CommonLib.SystemEventLog.SystemEventLogEntry("RBack", ex.Source + ": " + ex.Message);
+                    SystemEventLog.SystemEventLogEntry("RBack", ex.Source + ": " + ex.Message);
                     return false;
                 }
             }
@@ -104,7 +104,7 @@ namespace RBackup.Classes
                 }
                 catch(Exception ex)
                 {
-                    CommonLib.SystemEventLog.SystemEventLogEntry("RBack", ex.Source + ": " + ex.Message);
+                    SystemEventLog.SystemEventLogEntry("RBack", ex.Source + ": " + ex.Message);
                     return false;
                 }
             }
@@ -126,7 +126,7 @@ namespace RBackup.Classes
             }
             catch (Exception ex)
             {
-                CommonLib.SystemEventLog.SystemEventLogEntry("RBack", ex.Source + ": " + ex.Message);
+                SystemEventLog.SystemEventLogEntry("RBack", ex.Source + ": " + ex.Message);
             }
         }
 
@@ -143,13 +143,13 @@ namespace RBackup.Classes
                 }
                 catch (InvalidOperationException ex)
                 {
-                    CommonLib.SystemEventLog.SystemEventLogEntry("RBack", ex.Source + ": " + ex.Message);
+                    SystemEventLog.SystemEventLogEntry("RBack", ex.Source + ": " + ex.Message);
                     // 0 matches no named ServiceControllerStatus member. Callers can test for 0 to
                     // detect a failed read.
                     return 0;
                 }
                 catch (Exception ex) {
-                    CommonLib.SystemEventLog.SystemEventLogEntry("RBack", ex.Source + ": " + ex.Message);
+                    SystemEventLog.SystemEventLogEntry("RBack", ex.Source + ": " + ex.Message);
                     return 0;
                 }
             }

@@ -12,7 +12,6 @@ using System.Threading;
 using CommonLib;
 using Xceed.Compression;
 using Xceed.Ftp;
-using Xceed.Utils.Collections;
 using RBackup.Classes;
 using RBackup.DataAccess;
 using RBackup.Text;
@@ -1560,7 +1559,7 @@ namespace RBackup.Client
                 {
                     // In monthly mode, a run in the same month as the last backup uses the base or
                     // day folder. The first run in a new month gets a folder named after the month
-                    // in the current culture.
+                    // in the current culture (MonthNames starts with January at 0).
                     if (lastBackup.Month == currDate.Month)
                     {
                         if (site.FolderLayout == 0)
@@ -1572,7 +1571,7 @@ namespace RBackup.Client
                     {
                         string monthName = Thread.CurrentThread.
                             CurrentCulture.DateTimeFormat.
-                            MonthNames[currDate.Month];
+                            MonthNames[currDate.Month - 1];
                         backupFolder = backup_Folder + @"/" + monthName;
                     }
                 }
@@ -1913,7 +1912,7 @@ namespace RBackup.Client
         {
             Boolean retFlag = false;
             // Names in this list are matched exactly and case-sensitively.
-            String[] systemFileList = { "Thumbs.this.DBAObject" };
+            String[] systemFileList = { "Thumbs.db" };
 
             for (int i = 0; i < systemFileList.Length; i++)
             {
