@@ -2,12 +2,14 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Net.NetworkInformation;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using CommonLib;
 using RBackup;
 using RBackup.Classes;
+using RBackup.Classes.Net;
 using RBackup.Client;
 using RBackup.DataAccess;
 using RBackup.Text;
@@ -330,6 +332,21 @@ namespace Tests
             // Mono's controller implements no call here, so a start or a close throws.
             Assert.Throws<NotImplementedException>(() => sc.StartService());
             Assert.Throws<NotImplementedException>(() => sc.Dispose());
+        }
+
+        [Fact]
+        public void CheckInternetConnectionReportsThisMachinesState()
+        {
+            bool up = NetworkInterface.GetAllNetworkInterfaces().Any(n =>
+                n.NetworkInterfaceType != NetworkInterfaceType.Loopback && n.OperationalStatus == OperationalStatus.Up);
+            Assert.Equal(up, Network.CheckInternetConnection());
+        }
+
+        [Fact]
+        public void FindServerResolvesNames()
+        {
+            Assert.True(ServerDiscovery.FindServer("localhost"));
+            Assert.False(ServerDiscovery.FindServer("no-such-host.invalid"));
         }
     }
 }
