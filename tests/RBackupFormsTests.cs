@@ -261,5 +261,15 @@ namespace Tests
             Assert.False(GeneralMethods.CheckRootFolder("January"));
             Assert.False(GeneralMethods.CheckRootFolder(null));
         }
+
+        [Fact]
+        public void ConvertPathAddsTheDriveColonOnce()
+        {
+            Assert.Equal(@"C:\Windows", GeneralMethods.ConvertPath(@"C\Windows"));
+            Assert.Equal(@"C:\Windows", GeneralMethods.ConvertPath(GeneralMethods.ConvertPath(@"C\Windows")));
+            Assert.Equal(@"C:\", GeneralMethods.ConvertPath("C"));
+            Assert.Equal(@"/\usr", GeneralMethods.ConvertPath(@"/\usr"));
+            Assert.Equal("Windows", GeneralMethods.ConvertPath("Windows"));
+        }
     }
 }

@@ -79,5 +79,23 @@ namespace RBackup
 			
 			return validFolder;
 		}
+
+		/// <summary>
+		/// Turns a folder tree path into a folder's path: "C\Windows" from a drive node "C" gives
+		/// "C:\Windows", and "C" gives "C:\". A path that already has its colon, or has no drive
+		/// letter, comes back as it is.
+		/// </summary>
+		public static string ConvertPath(string path)
+		{
+			if (path.Length > 0 && char.IsLetter(path[0]) && (path.Length == 1 || path[1] == '\\'))
+			{
+				path = path.Insert(1, ":");
+
+				if (path.Length == 2)
+					path += @"\";
+			}
+
+			return path;
+		}
 	}
 }
