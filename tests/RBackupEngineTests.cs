@@ -64,7 +64,7 @@ namespace Tests
                 db.PutFile(@"C:\Data\a.txt", 5, @"/PC1/Mon/C/Data\a.txt", DateTime.Now, written, written.ToBinary());
 
                 Assert.True(db.CheckRemoteFileBackupExists(@"\\PC1\Mon\C\Data\a.txt", @"\PC1\Mon"));
-                Assert.False(db.CheckRemoteFileBackupExists(@"\\PC1\Mon\C\Data\a.txt", @"\PC1\Tue"));
+                Assert.False(db.CheckRemoteFileBackupExists(@"\\PC1\Mon\C\Data\a.txt", @"\PC1\Mo"));
                 Assert.False(db.CheckRemoteFileBackupExists(@"\\PC1\Mon\C\Data\b.txt", @"\PC1\Mon"));
                 Assert.Equal(5, db.GetStoredFileSize(Formatting.FormatPath(@"/PC1/Mon/C/Data/a.txt")));
 

@@ -191,7 +191,7 @@ namespace RBackup.DataAccess
         public bool CheckRemoteFileBackupExists(string remotePath, string rootFolder)
         {
             string remote = RemoteKey(remotePath);
-            if (!remote.StartsWith(RemoteKey(rootFolder)))
+            if (!remote.StartsWith(RemoteKey(rootFolder + @"\")))
                 return false;
 
             using (SqliteCommand cmd = Command("SELECT COUNT(*) FROM Files WHERE RemotePath = @Remote",
