@@ -235,7 +235,7 @@ namespace Tests
 
     public class CommonLibTests
     {
-        static byte[] Run(Stream source, ICryptoTransform transform, CryptoStreamMode mode, byte[] data)
+        static byte[] Run(ICryptoTransform transform, CryptoStreamMode mode, byte[] data)
         {
             MemoryStream output = new MemoryStream();
             if (mode == CryptoStreamMode.Write)
@@ -251,14 +251,34 @@ namespace Tests
         public void WhatTheUploadEncryptsTheRestoreDecrypts()
         {
             byte[] data = Encoding.UTF8.GetBytes("backed-up file contents");
-            byte[] sealedData = Run(null, Cryptography.rijndaelCryptor("pw", Cryptography.EncoderType.unsignedByte),
+            byte[] sealedData = Run(Cryptography.rijndaelCryptor("pw", Cryptography.EncoderType.unsignedByte),
                 CryptoStreamMode.Write, data);
             Assert.NotEqual(data, sealedData.Take(data.Length));
 
-            Assert.Equal(data, Run(null, Cryptography.rijndaelCryptor("pw", Cryptography.EncoderType.signedByte),
+            Assert.Equal(data, Run(Cryptography.rijndaelCryptor("pw", Cryptography.EncoderType.signedByte),
                 CryptoStreamMode.Read, sealedData));
-            Assert.ThrowsAny<CryptographicException>(() => Run(null,
+            Assert.ThrowsAny<CryptographicException>(() => Run(
                 Cryptography.rijndaelCryptor("other", Cryptography.EncoderType.signedByte), CryptoStreamMode.Read, sealedData));
+        }
+    }
+
+    public class AutoStartStopTests
+    {
+        [Fact]
+        public void RunsTheNamedProgramAndReportsItsExit()
+        {
+            string marker = Path.Combine(Temp.Folder(), "stopped");
+            App.ResetDatabase();
+            App.Sql("UPDATE SiteSettings SET AutoStop = @stop", "@stop", App.Script("sleep 1; touch " + marker));
+
+            AutoStartStop ass = new AutoStartStop();
+            var completed = new System.Collections.Generic.List<bool>();
+            ass.HasCompleted += (sender, e) => completed.Add((bool)sender && File.Exists(marker));
+            ass.RunAutoStop();
+            ass.RunAutoStart();
+            ass.Dispose();
+
+            Assert.Equal(new[] { true }, completed);
         }
     }
 
