@@ -47,6 +47,7 @@ namespace Tests
         public void LoadsOneNodeForEachDrive()
         {
             Assert.Equal(DriveInfo.GetDrives().Select(d => d.Name), tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
+            Assert.Equal(7, UI.Field<ImageList>(view, "imageList1").Images.Count);
         }
 
         [Fact]

@@ -209,6 +209,8 @@ namespace Tests
         public void IconNamesPickTheirImages()
         {
             ImageList images = Get<ImageList>("imageList1");
+            Assert.Equal(7, images.Images.Count);
+            Assert.Equal(new Size(32, 32), images.Images[6].Size);
             Color[] colours = { Color.Red, Color.Green, Color.Blue, Color.Yellow, Color.Cyan, Color.Magenta, Color.Black };
             images.Images.Clear();
             foreach (Color c in colours)
