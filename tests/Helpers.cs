@@ -82,5 +82,14 @@ namespace Tests
             finally { timer.Dispose(); }
             return seen;
         }
+
+        /// <summary>Fails unless every pixel of every image in the list is fully transparent.</summary>
+        public static void AssertBlank(ImageList images)
+        {
+            foreach (System.Drawing.Bitmap image in images.Images)
+                for (int x = 0; x < image.Width; x++)
+                    for (int y = 0; y < image.Height; y++)
+                        Assert.Equal(0, image.GetPixel(x, y).A);
+        }
     }
 }

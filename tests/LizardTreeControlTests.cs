@@ -9,8 +9,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// This machine's drives are mount points such as "/", with no letter: a drive's folders
-    /// load when its node is first selected.
+    /// This machine's drives are mount points such as "/", with no letter: the tree reports
+    /// "/tmp/x" for its node "/\tmp\x".
     /// </summary>
     public class FolderViewTests : IDisposable
     {
@@ -47,7 +47,10 @@ namespace Tests
         public void LoadsOneNodeForEachDrive()
         {
             Assert.Equal(DriveInfo.GetDrives().Select(d => d.Name), tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
+            Assert.Equal(Directory.GetDirectories("/").Select(Path.GetFileName).OrderBy(n => n),
+                tree.Nodes.Cast<TreeNode>().First(n => n.Text == "/").Nodes.Cast<TreeNode>().Select(n => n.Text).OrderBy(n => n));
             Assert.Equal(7, UI.Field<ImageList>(view, "imageList1").Images.Count);
+            UI.AssertBlank(UI.Field<ImageList>(view, "imageList1"));
         }
 
         [Fact]
@@ -56,16 +59,28 @@ namespace Tests
             tree.SelectedNode = null;
             tree.SelectedNode = tree.Nodes.Cast<TreeNode>().First(n => n.Text == "/");
             Assert.Empty(reported);
-            Assert.Empty(tree.SelectedNode.Nodes);
         }
 
         [Fact]
-        public void SelectingANodeLoadsItsFoldersAndReportsItsPath()
+        public void SelectingAFolderLoadsItsFoldersAndReportsAPathThatExists()
         {
-            TreeNode root = SelectRoot();
-            Assert.Equal(new[] { "/" }, reported);
-            Assert.Equal(Directory.GetDirectories("/").Select(Path.GetFileName).OrderBy(n => n),
-                root.Nodes.Cast<TreeNode>().Select(n => n.Text).OrderBy(n => n));
+            string folder = Temp.Folder();
+            Directory.CreateDirectory(Path.Combine(folder, "alpha", "deep"));
+            // Expanding a node reads the level below its children: the walk stops above the
+            // folder, so "alpha" is shown but not yet read.
+            TreeNode node = SelectRoot();
+            foreach (string name in folder.Split('/').Where(n => n.Length > 0))
+            {
+                node.Expand();
+                node = node.Nodes.Cast<TreeNode>().First(n => n.Text == name);
+            }
+            TreeNode alpha = node.Nodes.Cast<TreeNode>().Single();
+            Assert.Empty(alpha.Nodes);
+
+            tree.SelectedNode = alpha;
+            tree.SelectedNode = alpha.Nodes.Cast<TreeNode>().Single();
+            Assert.Equal(new[] { Path.Combine(folder, "alpha"), Path.Combine(folder, "alpha", "deep") }, reported.Skip(reported.Count - 2));
+            Assert.All(reported, path => Assert.True(Directory.Exists(path), path));
         }
 
         [Fact]

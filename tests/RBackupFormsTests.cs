@@ -211,6 +211,7 @@ namespace Tests
             ImageList images = Get<ImageList>("imageList1");
             Assert.Equal(7, images.Images.Count);
             Assert.Equal(new Size(32, 32), images.Images[6].Size);
+            UI.AssertBlank(images);
             Color[] colours = { Color.Red, Color.Green, Color.Blue, Color.Yellow, Color.Cyan, Color.Magenta, Color.Black };
             images.Images.Clear();
             foreach (Color c in colours)
@@ -270,7 +271,8 @@ namespace Tests
             Assert.Equal(@"C:\Windows", GeneralMethods.ConvertPath(@"C\Windows"));
             Assert.Equal(@"C:\Windows", GeneralMethods.ConvertPath(GeneralMethods.ConvertPath(@"C\Windows")));
             Assert.Equal(@"C:\", GeneralMethods.ConvertPath("C"));
-            Assert.Equal(@"/\usr", GeneralMethods.ConvertPath(@"/\usr"));
+            Assert.Equal("/usr/bin", GeneralMethods.ConvertPath(@"/\usr\bin"));
+            Assert.Equal("/", GeneralMethods.ConvertPath("/"));
             Assert.Equal("Windows", GeneralMethods.ConvertPath("Windows"));
         }
     }

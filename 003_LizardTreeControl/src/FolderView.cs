@@ -121,7 +121,7 @@ namespace LizardTreeControl
 					// children.
 					if (fo.Type.Equals(LocalDisk))
 					{
-						di = new DirectoryInfo(fo.Name + @":\");
+						di = new DirectoryInfo(fo.RelativePath);
 						theNode = new TreeNode(fo.Name, 4, 4);
 					}
 					else if (fo.Type.Equals(Removable))

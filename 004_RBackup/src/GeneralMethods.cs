@@ -82,8 +82,8 @@ namespace RBackup
 
 		/// <summary>
 		/// Turns a folder tree path into a folder's path: "C\Windows" from a drive node "C" gives
-		/// "C:\Windows", and "C" gives "C:\". A path that already has its colon, or has no drive
-		/// letter, comes back as it is.
+		/// "C:\Windows", and "C" gives "C:\". Under a root with no drive letter, "/\tmp\x" gives
+		/// "/tmp/x". A path that already has its colon, or is a name alone, comes back as it is.
 		/// </summary>
 		public static string ConvertPath(string path)
 		{
@@ -94,6 +94,8 @@ namespace RBackup
 				if (path.Length == 2)
 					path += @"\";
 			}
+			else if (path.StartsWith(@"/\"))
+				path = path.Substring(1).Replace('\\', '/');
 
 			return path;
 		}
