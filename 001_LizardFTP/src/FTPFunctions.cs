@@ -278,7 +278,6 @@ namespace LizardFTP
 				//Executes Command
 				ftpResponse = (FtpWebResponse)ftpRequest.GetResponse();
 				ftpStream = ftpResponse.GetResponseStream();
-				StreamReader streamReader = new StreamReader(ftpStream);
 
 				// The MDTM answer is carried by the response itself, not by its (empty) stream.
 				// The result is "" if the request fails, and ErrorMessage holds the exception text.
@@ -292,7 +291,6 @@ namespace LizardFTP
 					ErrorMessage = ex.ToString();
 				}
 
-				streamReader.Close();
 				ftpStream.Close();
 				ftpResponse.Close();
 				ftpRequest = null;
@@ -324,7 +322,6 @@ namespace LizardFTP
 				//Executes Command
 				ftpResponse = (FtpWebResponse)ftpRequest.GetResponse();
 				ftpStream = ftpResponse.GetResponseStream();
-				StreamReader streamReader = new StreamReader(ftpStream);
 
 				// The SIZE answer is carried by the response itself, not by its (empty) stream.
 				// The result is "" when the request fails.
@@ -338,7 +335,6 @@ namespace LizardFTP
 					ErrorMessage = ex.ToString();
 				}
 
-				streamReader.Close();
 				ftpStream.Close();
 				ftpResponse.Close();
 				ftpRequest = null;
