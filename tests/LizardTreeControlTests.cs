@@ -49,8 +49,9 @@ namespace Tests
             Assert.Equal(DriveInfo.GetDrives().Select(d => d.Name), tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
             Assert.Equal(Directory.GetDirectories("/").Select(Path.GetFileName).OrderBy(n => n),
                 tree.Nodes.Cast<TreeNode>().First(n => n.Text == "/").Nodes.Cast<TreeNode>().Select(n => n.Text).OrderBy(n => n));
-            Assert.Equal(7, UI.Field<ImageList>(view, "imageList1").Images.Count);
-            UI.AssertBlank(UI.Field<ImageList>(view, "imageList1"));
+            ImageList images = UI.Field<ImageList>(view, "imageList1");
+            Assert.Equal(7, images.Images.Count);
+            UI.AssertBlank(images);
         }
 
         [Fact]
