@@ -28,6 +28,8 @@ namespace Tests
         [Fact]
         public void UploadsDownloadsAndRemovesAFile()
         {
+            // Another client for another account does not change this one's login.
+            new FTPFunctions(server.Host, "nobody", "wrong");
             string source = Temp.File(local, "up.txt", "uploaded text");
             ftp.UploadFile(remote + "/up.txt", source);
             Assert.Null(ftp.ErrorMessage);
@@ -94,6 +96,10 @@ namespace Tests
             Assert.Equal(new[] { "" }, ftp.directoryListSimple(remote + "/missing"));
             Assert.Equal(new[] { "" }, ftp.directoryListDetailed(remote + "/missing"));
             Assert.Equal("", ftp.getFileSize(remote + "/missing.txt"));
+
+            ftp.ErrorMessage = null;
+            ftp.UploadFolder(Path.Combine(local, "missing"), "");
+            Assert.NotNull(ftp.ErrorMessage);
         }
     }
 }

@@ -8,9 +8,9 @@ namespace LizardFTP
 	{
 
 		//Default Variables
-		public static string FTPServer;
-		public static string UserName;
-		public static string Password;
+		public string FTPServer;
+		public string UserName;
+		public string Password;
 		public string ErrorMessage;
 		/// <summary>
 		/// These request fields are shared by the methods that set them, so one instance must not
@@ -47,30 +47,39 @@ namespace LizardFTP
 
 			//Get the response
 			FtpWebResponse response = (FtpWebResponse)requestFileDownload.GetResponse();
+			FileStream writeStream = null;
 
-			//Begin downloading
-			Stream responseStream = response.GetResponseStream();
-			StreamReader reader = new StreamReader(responseStream);
-			// FileMode.Create replaces any existing local file, and only once the server has
-			// answered; failures in this method reach the caller.
-			FileStream writeStream = new FileStream(localFilePath, FileMode.Create);
-			int Length = 2 * 1024 - 1;
-			Byte[] buffer = new Byte[Length];
- 
-			int bytesRead = 0;
-
-			do
+			try
 			{
-				// The final Read returns 0, so the last Write copies nothing before the loop ends.
-				bytesRead = responseStream.Read(buffer, 0, Length);
-				writeStream.Write(buffer, 0, bytesRead);
+				//Begin downloading
+				Stream responseStream = response.GetResponseStream();
+				StreamReader reader = new StreamReader(responseStream);
+				// FileMode.Create replaces any existing local file, and only once the server has
+				// answered; failures in this method reach the caller.
+				writeStream = new FileStream(localFilePath, FileMode.Create);
+				int Length = 2 * 1024 - 1;
+				Byte[] buffer = new Byte[Length];
+ 
+				int bytesRead = 0;
 
-			} while (bytesRead != 0);
+				do
+				{
+					// The final Read returns 0, so the last Write copies nothing before the loop ends.
+					bytesRead = responseStream.Read(buffer, 0, Length);
+					writeStream.Write(buffer, 0, bytesRead);
 
-			responseStream.Close();
-			writeStream.Flush();
-			writeStream.Close();
-			responseStream.Close();
+				} while (bytesRead != 0);
+
+				responseStream.Close();
+				writeStream.Flush();
+			}
+			finally
+			{
+				// The local file and the response, with its stream, are closed on every path.
+				if (writeStream != null)
+					writeStream.Close();
+				response.Close();
+			}
 		}
 
 		public void UploadFile(string RemoteFilePath, string LocalFilePath)
@@ -114,25 +123,30 @@ namespace LizardFTP
 			
 			try {
 				//Stream to which the file to be uploaded is written
-				Stream strm = requestFileUpload.GetRequestStream();
-				
-				//Read from the file stream 2kb at a time
-				contentLen = fs.Read(buff, 0, buffLength);
-				
-				//Till Stream content ends
-				while (contentLen != 0) {
-					//Write Content from the file stream to the FTP Upload Stream
-					strm.Write(buff, 0, contentLen);
+				using (Stream strm = requestFileUpload.GetRequestStream())
+				{
+					//Read from the file stream 2kb at a time
 					contentLen = fs.Read(buff, 0, buffLength);
+					
+					//Till Stream content ends
+					while (contentLen != 0) {
+						//Write Content from the file stream to the FTP Upload Stream
+						strm.Write(buff, 0, contentLen);
+						contentLen = fs.Read(buff, 0, buffLength);
+					}
+					
+					//Close the file stream
+					strm.Close();
+					fs.Close();
 				}
-				
-				//Close the file stream
-				strm.Close();
-				fs.Close();
 			} catch (Exception ex) {
 				// Only failures from the request stream onward land here, and the caller must read
 				// ErrorMessage to see them.
 				ErrorMessage = ex.Message;
+			} finally {
+				// The local file is closed on failure as well; the using block closes the request
+				// stream.
+				fs.Close();
 			}
 		}
 
@@ -176,7 +190,7 @@ namespace LizardFTP
 
 		public void UploadFolder(string localFolder, string remoteFolder)
 		{
-			// Any exception here ends the remaining uploads and leaves ErrorMessage untouched.
+			// Any exception here ends the remaining uploads; its message goes to ErrorMessage.
 			try
 			{
 				//Gets all the files
@@ -224,8 +238,9 @@ namespace LizardFTP
 
 				}
 			}
-			catch
+			catch (Exception ex)
 			{
+				ErrorMessage = ex.Message;
 			}
 
 		}
