@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using LizardFunctions;
 using Xunit;
 
@@ -91,6 +92,21 @@ namespace Tests
             mail = smtp.WaitFor(subject);
             Assert.DoesNotContain(body, mail.Data);
             Assert.Contains("word word", mail.Data);
+            // The attachment went with its own send only.
+            Assert.DoesNotContain("note.txt", mail.Data);
+        }
+
+        [Fact]
+        public void SettingsStayWithTheThreadThatSetThem()
+        {
+            Assert.True(LizardMail.SendMessage("from@example.test", "to@example.test", "", "",
+                "Server " + Guid.NewGuid(), "b", "127.0.0.1", false));
+            bool sentElsewhere = true;
+            Thread other = new Thread(() => sentElsewhere = LizardMail.SendMessage(
+                "from@example.test", "to@example.test", "", "", "Elsewhere " + Guid.NewGuid(), "b", false));
+            other.Start();
+            other.Join();
+            Assert.False(sentElsewhere);
         }
 
         [Fact]
@@ -116,18 +132,21 @@ namespace Tests
         [Fact]
         public void WrapBreaksLinesBeforeTheLimitAndKeepsTagsWhole()
         {
-            // Breaks turn into spaces, commas get one after them, and each line stays under 12.
-            Assert.Equal(" one two,\r\nthree four\r\nfive six\r\nseven eight\r\nnine ten\r\n",
-                LizardMail.Wrap("one two,three\nfour five six seven eight nine ten", 12));
+            // Breaks turn into spaces, the words stay as they are, and each line stays under 12.
+            Assert.Equal(" one\r\n1,234;x>5\r\nfour five\r\nsix seven\r\neight nine\r\nten\r\n",
+                LizardMail.Wrap("one 1,234;x>5\nfour five six seven eight nine ten", 12));
             // A tag stays on one line, whatever its length.
-            Assert.Equal(" text <a href=x>\r\nlink</a>\r\nmore\r\n", LizardMail.Wrap("text <a href=x>link</a> more", 6));
+            Assert.Equal(" text <a href=x>link</a>\r\nmore\r\n", LizardMail.Wrap("text <a href=x>link</a> more", 6));
         }
 
         [Fact]
         public void ValidEmailAsksTheDomainsServer()
         {
             Assert.NotNull(smtp);
+            int quits = smtp.Quits;
             Assert.True(LizardMail.ValidEmail("someone@localhost"));
+            // The accepted address's session ends with QUIT.
+            Assert.Equal(quits + 1, smtp.Quits);
             Assert.False(LizardMail.ValidEmail("refused@localhost"));
         }
     }

@@ -11,13 +11,15 @@ namespace Tests
 {
     /// <summary>
     /// A small SMTP server on 127.0.0.1:25 that keeps what it receives and refuses every
-    /// recipient whose address starts with "refused".
+    /// recipient whose address starts with "refused". It greets in two lines sent apart, and, as
+    /// the standard asks, refuses MAIL and RCPT addresses without angle brackets.
     /// </summary>
     sealed class SmtpServer
     {
         public class Mail { public string From; public List<string> To = new List<string>(); public string Data; }
 
         public readonly List<Mail> Received = new List<Mail>();
+        public int Quits;
 
         static readonly Lazy<SmtpServer> instance = new Lazy<SmtpServer>(() => new SmtpServer());
         public static SmtpServer Instance { get { return instance.Value; } }
@@ -42,13 +44,17 @@ namespace Tests
             using (StreamReader reader = new StreamReader(client.GetStream(), Encoding.ASCII))
             using (StreamWriter writer = new StreamWriter(client.GetStream(), Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true })
             {
-                writer.WriteLine("220 localhost SMTP test server");
+                writer.WriteLine("220-localhost");
+                Thread.Sleep(300);
+                writer.WriteLine("220 SMTP test server");
                 Mail mail = new Mail();
                 string line;
                 while ((line = reader.ReadLine()) != null)
                 {
                     string command = line.Length < 4 ? line.ToUpper() : line.Substring(0, 4).ToUpper();
-                    if (command == "MAIL")
+                    if ((command == "MAIL" || command == "RCPT") && !line.Contains("<"))
+                        writer.WriteLine("501 Syntax error in parameters");
+                    else if (command == "MAIL")
                     {
                         mail.From = line.Substring(line.IndexOf(':') + 1).Trim();
                         writer.WriteLine("250 OK");
@@ -77,6 +83,7 @@ namespace Tests
                     }
                     else if (command == "QUIT")
                     {
+                        Interlocked.Increment(ref Quits);
                         writer.WriteLine("221 Bye");
                         return;
                     }

@@ -124,8 +124,8 @@ namespace LizardFunctions
 
         /// <summary>
         /// A 1x1 bitmap only provides a Graphics for measuring. The real bitmap is then sized to
-        /// the text. The Graphics objects, font and brush are not disposed here; the caller owns
-        /// the returned bitmap.
+        /// the text. The Graphics objects, the measuring bitmap, font and brush are disposed here;
+        /// the caller owns the returned bitmap.
         /// </summary>
         public static Bitmap generateImage(string sTextToImg)
         {
@@ -145,6 +145,9 @@ namespace LizardFunctions
             // Width and height are truncated to whole pixels, so a fractional edge of the text can
             // be cut off. Empty text measures to zero width, and a zero-width Bitmap throws.
             fheight = (int)g.MeasureString(sTextToImg, font).Height;
+            // The measuring Graphics and bitmap are released before the real bitmap is made.
+            g.Dispose();
+            bm.Dispose();
             bm = new Bitmap((int)fWidth, (int)fheight, pFormat);
 
             g = Graphics.FromImage(bm);
@@ -153,8 +156,11 @@ namespace LizardFunctions
             g.Clear(Color.White);
 
             g.TextRenderingHint = TextRenderingHint.AntiAlias;
-            g.DrawString(sTextToImg, font, new SolidBrush(Color.Red), 0, 0);
+            using (SolidBrush brush = new SolidBrush(Color.Red))
+                g.DrawString(sTextToImg, font, brush, 0, 0);
             g.Flush();
+            g.Dispose();
+            font.Dispose();
             return bm;
         }
 
@@ -183,14 +189,21 @@ namespace LizardFunctions
             SizeF stringSize = g.MeasureString(sTextToImg, font);
             fWidth = stringSize.Width;
             fheight = (int)g.MeasureString(sTextToImg, font).Height;
+            // The measuring Graphics and bitmap are released before the real bitmap is made.
+            g.Dispose();
+            bm.Dispose();
             bm = new Bitmap((int)fWidth, (int)fheight, pFormat);
 
             g = Graphics.FromImage(bm);
             g.Clear(Color.White);
 
             g.TextRenderingHint = TextRenderingHint.AntiAlias;
-            g.DrawString(sTextToImg, font, new SolidBrush(Color.Red), 0, 0);
+            using (SolidBrush brush = new SolidBrush(Color.Red))
+                g.DrawString(sTextToImg, font, brush, 0, 0);
             g.Flush();
+            g.Dispose();
+            font.Dispose();
+            ff.Dispose();
             return bm;
         }
 
@@ -219,14 +232,21 @@ namespace LizardFunctions
             SizeF stringSize = g.MeasureString(sTextToImg, font);
             fWidth = stringSize.Width;
             fheight = (int)g.MeasureString(sTextToImg, font).Height;
+            // The measuring Graphics and bitmap are released before the real bitmap is made.
+            g.Dispose();
+            bm.Dispose();
             bm = new Bitmap((int)fWidth, (int)fheight, pFormat);
 
             g = Graphics.FromImage(bm);
             g.Clear(Color.White);
 
             g.TextRenderingHint = TextRenderingHint.AntiAlias;
-            g.DrawString(sTextToImg, font, new SolidBrush(FontColor), 0, 0);
+            using (SolidBrush brush = new SolidBrush(FontColor))
+                g.DrawString(sTextToImg, font, brush, 0, 0);
             g.Flush();
+            g.Dispose();
+            font.Dispose();
+            ff.Dispose();
             return bm;
         }
     }

@@ -8,7 +8,11 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Collections;
+using System.Linq;
+using DnsClient;
+using DnsClient.Protocol;
 namespace LizardFunctions
 {
     /// <summary>
@@ -30,20 +34,25 @@ namespace LizardFunctions
         }
         #region declaration
         /// <summary>
-        /// These settings are static, so they are shared by every caller in the process. An
-        /// overload that does not set a field sends with whatever an earlier call left there.
+        /// These settings belong to the calling thread, so sends from other threads (other web
+        /// requests) never see them. An overload that does not set a field sends with whatever an
+        /// earlier call on the same thread left there.
         /// </summary>
-        static string smtpUser;
-        static int smtpPort;
-        static string smtpPassword;
-        static int smtp_cdoBasic;
-        static int smtp_cdoSendUsingPort;
-        static string SmtpServer;
+        [ThreadStatic] static string smtpUser;
+        [ThreadStatic] static int smtpPort;
+        [ThreadStatic] static string smtpPassword;
+        [ThreadStatic] static int smtp_cdoBasic;
+        [ThreadStatic] static int smtp_cdoSendUsingPort;
+        [ThreadStatic] static string SmtpServer;
         /// <summary>
-        /// Once set, the attachment path stays in place. Every later send through doSendMessage
-        /// attaches the same file, because no overload resets it to null.
+        /// The attachment path holds for one send only: doSendMessage resets it to null.
         /// </summary>
-        static string smtp_Attachments;
+        [ThreadStatic] static string smtp_Attachments;
+        /// <summary>
+        /// SmtpMail.SmtpServer is shared by the whole process, so it is set and used under this
+        /// lock.
+        /// </summary>
+        static readonly object sendLock = new object();
 
         #endregion
 
@@ -145,7 +154,7 @@ namespace LizardFunctions
             SmtpServer = strSmtpServer;
             smtp_cdoBasic = cdoBasic;
             smtp_cdoSendUsingPort = cdoSendUsingPort;
-            // The path is kept beyond this call and is attached to later sends as well.
+            // The path is attached to this send only.
             smtp_Attachments = strAttachments;
 
             return doSendMessage(
@@ -190,8 +199,8 @@ namespace LizardFunctions
             )
 
         {
-            // Credentials are stored here and stay in effect for later overloads that take no
-            // credentials.
+            // Credentials are stored here and stay in effect for the overloads that take no
+            // server either.
             smtpUser = strUserName;
             smtpPassword = strPassword;
             smtpPort = Port;
@@ -290,10 +299,10 @@ namespace LizardFunctions
             )
         {
 
-            // Only the server is replaced. User, password, port, mode and attachment keep their
-            // values from any earlier call. While smtpUser is still null, doSendMessage adds no
-            // login fields.
+            // The server is replaced and the login dropped: with smtpUser null, doSendMessage
+            // adds no login, port or mode fields.
             SmtpServer = strSmtpServer;
+            smtpUser = null;
 
             return doSendMessage(
                 strMailFrom,
@@ -333,9 +342,9 @@ namespace LizardFunctions
             )
         {
 
-            // The server and attachment are replaced here. Any credentials from an earlier call
-            // still apply.
+            // The server and attachment are replaced here, and any earlier login is dropped.
             SmtpServer = strSmtpServer;
+            smtpUser = null;
             smtp_Attachments = strAttachments;
 
             return doSendMessage(
@@ -349,7 +358,7 @@ namespace LizardFunctions
         }
         /// <summary>
         /// Sends a message using the Web.Mail object... can set rich text.  This overload uses the SMTP server
-        /// set by an earlier call.
+        /// set by an earlier call on the same thread.
         /// </summary>
         /// <param name="strMailFrom">Senders email address</param>
         /// <param name="strMailTo">Delimited list of recipients</param>
@@ -369,7 +378,7 @@ namespace LizardFunctions
             bool isHtml
             )
         {
-            // Relies completely on the static settings. If no server was ever set, doSendMessage
+            // Relies completely on the thread's settings. If no server was ever set, doSendMessage
             // sees an empty SmtpServer and returns false without sending.
             return doSendMessage(
                 strMailFrom,
@@ -422,10 +431,16 @@ namespace LizardFunctions
             sMTP.EnableSsl = SSL;
             // Credentials are always attached, even when UserName and Password are empty.
             sMTP.Credentials = new System.Net.NetworkCredential(UserName, Password);
-            sMTP.Send(msg);
-            // Dispose is reached only when Send succeeds. An exception from Send leaves msg
-            // undisposed.
-            msg.Dispose();
+            try
+            {
+                sMTP.Send(msg);
+            }
+            finally
+            {
+                // The message and the client are released whether or not Send succeeds.
+                msg.Dispose();
+                sMTP.Dispose();
+            }
 
             return true;
         }
@@ -598,7 +613,7 @@ namespace LizardFunctions
             )
 
         {
-            // Credentials persist for later overloads.
+            // Credentials persist for the overloads that take no server.
             smtpUser = strUserName;
             smtpPassword = strPassword;
             smtpPort = Port;
@@ -666,7 +681,7 @@ namespace LizardFunctions
             )
 
         {
-            // Same defaults as above, plus a persistent attachment path.
+            // Same defaults as above, plus an attachment for this send.
             smtpUser = strUserName;
             smtpPassword = strPassword;
             smtpPort = Port;
@@ -723,8 +738,9 @@ namespace LizardFunctions
             )
         {
 
-            // Only the server is updated. Other settings come from earlier calls.
+            // Only the server is updated, and any earlier login is dropped.
             SmtpServer = strSmtpServer;
+            smtpUser = null;
             if (WrapText)
             {
                 return doSendMessage(
@@ -777,8 +793,9 @@ namespace LizardFunctions
             )
         {
 
-            // The server and attachment are updated. Credentials stay from earlier calls.
+            // The server and attachment are updated, and any earlier login is dropped.
             SmtpServer = strSmtpServer;
+            smtpUser = null;
             smtp_Attachments = strAttachments;
             if (WrapText)
             {
@@ -805,7 +822,7 @@ namespace LizardFunctions
         }
         /// <summary>
         /// Sends a message using the Web.Mail object... can set rich text.  This overload uses the SMTP server
-        /// set by an earlier call.
+        /// set by an earlier call on the same thread.
         /// </summary>
         /// <param name="strMailFrom">Senders email address</param>
         /// <param name="strMailTo">Delimited list of recipients</param>
@@ -825,7 +842,7 @@ namespace LizardFunctions
             bool isHtml, bool WrapText
             )
         {
-            // Relies completely on static settings left by an earlier call.
+            // Relies completely on the settings left by an earlier call on this thread.
             if (WrapText)
             {
                 return doSendMessage(
@@ -855,7 +872,7 @@ namespace LizardFunctions
         #region static methods
         /// <summary>
         /// This is the shared sender behind every System.Web.Mail overload. It reads the server,
-        /// credentials and attachment from the static fields. It returns true only after
+        /// credentials and attachment from the thread's fields. It returns true only after
         /// SmtpMail.Send completes.
         /// </summary>
         private static bool doSendMessage(
@@ -899,11 +916,8 @@ namespace LizardFunctions
                         objMessage.BodyFormat = MailFormat.Text;
                     }
                     objMessage.Body = strMessage;
-                    // SmtpMail.SmtpServer is static on the framework side too, so it is set on
-                    // every send.
-                    SmtpMail.SmtpServer = SmtpServer;
-                    // The login fields are added only after some overload has stored a user. Once
-                    // set, smtpUser stays non-null for the rest of the process.
+                    // The login fields are added only while the last overload called on this
+                    // thread stored a user; the overloads without credentials reset it to null.
                     if (smtpUser != null)
                     {
                         objMessage.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendusername", smtpUser);
@@ -916,15 +930,21 @@ namespace LizardFunctions
                         objMessage.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendpassword", smtpPassword);
                     }
 
-                    // Any non-null path is attached, including one left by an earlier call. The
-                    // file is read when the attachment is built, so a path that cannot be read
-                    // throws here and the method returns false.
+                    // The path set by the overload that called this is attached. The file is read
+                    // when the attachment is built, so a path that cannot be read throws here and
+                    // the method returns false.
                     if (smtp_Attachments != null)
                     {
                         MailAttachment attachment = new MailAttachment(smtp_Attachments, MailEncoding.Base64);
                         objMessage.Attachments.Add(attachment);
                     }
-                    SmtpMail.Send(objMessage);
+                    // SmtpMail.SmtpServer is static on the framework side, so it is set on every
+                    // send, under the lock, together with the send that uses it.
+                    lock (sendLock)
+                    {
+                        SmtpMail.SmtpServer = SmtpServer;
+                        SmtpMail.Send(objMessage);
+                    }
                     result = true;
                 }
             }
@@ -936,25 +956,27 @@ namespace LizardFunctions
                     + ex.StackTrace
                     + (ex.InnerException != null ? ex.InnerException.StackTrace : ""));
             }
+            // An attachment goes with one send only.
+            smtp_Attachments = null;
             return result;
         }
 
         /// <summary>
-        /// Writes the text to the event log. Every exception is swallowed, and the method always
-        /// returns true, so logging can never break a send.
+        /// Writes the text to the Application event log under the source "LizardMail", which is
+        /// registered on first use. Every exception is swallowed, and the method always returns
+        /// true, so logging can never break a send.
         /// </summary>
         private static bool ErrorHandler(string strMessage)
         {
             bool blnReturnResult = true;
             try
             {
-                // SourceExists is called with the message text as the source name.
-                if (!EventLog.SourceExists(strMessage))
+                if (!EventLog.SourceExists("LizardMail"))
                 {
-                    EventLog.CreateEventSource("Application", "Application", ".");
+                    EventLog.CreateEventSource("LizardMail", "Application", ".");
                 }
                 EventLog ELog = new EventLog();
-                ELog.Source = "";
+                ELog.Source = "LizardMail";
                 // DateTime.Now is formatted with the current culture.
                 strMessage = "Time " + System.DateTime.Now + " Error Message: " + strMessage;
                 ELog.WriteEntry(strMessage, EventLogEntryType.Error);
@@ -977,14 +999,8 @@ namespace LizardFunctions
         {
             text = text.Replace("\n", " ");
             text = text.Replace("\r", " ");
-            // A space after each '>' and before nothing else lets a tag's end be split off from
-            // the text that follows it.
-            text = text.Replace(">", "> ");
             text = text.Replace("\t", " ");
-            // Commas and semicolons get a trailing space, so "a,b" becomes "a, b" and can break
-            // there.
-            text = text.Replace(",", ", ");
-            text = text.Replace(";", "; ");
+            // Lines break only at spaces, so "1,234", "a;b" or "x>5" stay as they are.
             text = text.Replace("<br>", "<br> ");
             // Only one pass is made, so runs of three or more spaces still leave empty words. The
             // length check below skips them.
@@ -1100,65 +1116,80 @@ namespace LizardFunctions
         /// <returns></returns>
         public static bool ValidEmail(string address)
         {
-            // Connects to the domain's first resolved address on port 25 and goes through HELO,
-            // MAIL and RCPT. The address counts as valid only if RCPT TO gets 250. No mail is
-            // sent. No MX lookup is done; the domain after '@' is resolved directly.
+            // Connects on port 25 to the domain's mail server, the MX host with the lowest
+            // preference or, when the domain has no MX record, the domain itself, and goes
+            // through HELO, MAIL and RCPT. The address counts as valid only if RCPT TO gets 250.
+            // No mail is sent.
             string strEmail = address;
             string[] HostArray = strEmail.Split('@');
             // Takes the part after the first '@'. An address with no '@' throws
             // IndexOutOfRangeException here.
             string strPingResponse = HostArray[1];
-            IPHostEntry hostEntry = Dns.Resolve(strPingResponse);
+            MxRecord mx = new LookupClient().Query(strPingResponse, QueryType.MX).Answers.MxRecords()
+                .OrderBy(r => r.Preference).FirstOrDefault();
+            IPHostEntry hostEntry = Dns.Resolve(mx != null ? mx.Exchange.Value : strPingResponse);
             // Only the first resolved address is tried, and connection failures throw rather than
             // returning false.
             IPEndPoint endPoint = new IPEndPoint(hostEntry.AddressList[0], 25);
            
             // Create a TCP/IP socket
             Socket s = new Socket(endPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+            // A reply that does not come within 100 seconds, System.Net.Mail's SMTP timeout,
+            // throws instead of waiting for ever.
+            s.ReceiveTimeout = 100000;
 
-
-            // Open the connection
-            s.Connect(endPoint);
-
-            // The server must greet with 220 before any command is sent.
-            if (!Check_Response(s, SMTPResponse.CONNECT_SUCCESS))
+            // The socket is closed on every path, including a throw.
+            try
             {
-                
-                s.Close();
-                return false;
-            }
+                // Open the connection
+                s.Connect(endPoint);
 
-            // Send HELO command and verify response
-            Senddata(s, string.Format("HELO {0}\r\n", Dns.GetHostName()));
-            // Dns.GetHostName gives the local machine name that is sent in HELO.
-            if (!Check_Response(s, SMTPResponse.GENERIC_SUCCESS))
-            {
-                
-                s.Close();
-                return false;
-            }
+                // The server must greet with 220 before any command is sent.
+                if (!Check_Response(s, SMTPResponse.CONNECT_SUCCESS))
+                {
+                    
+                    s.Close();
+                    return false;
+                }
 
-            // Send MAIL command and verify response
-            Senddata(s, string.Format("MAIL From: {0}\r\n", "testexample@mail.example"));
-            // A fixed sender address is used for the MAIL command.
-            if (!Check_Response(s, SMTPResponse.GENERIC_SUCCESS))
-            {
-                
-                s.Close();
-                return false;
-            }
+                // Send HELO command and verify response
+                Senddata(s, string.Format("HELO {0}\r\n", Dns.GetHostName()));
+                // Dns.GetHostName gives the local machine name that is sent in HELO.
+                if (!Check_Response(s, SMTPResponse.GENERIC_SUCCESS))
+                {
+                    
+                    s.Close();
+                    return false;
+                }
 
-            // The recipient check is the real test. A 250 here means the server accepted this
-            // address.
-            Senddata(s, string.Format("RCPT TO: {0}\r\n", address));
-            if (!Check_Response(s, SMTPResponse.GENERIC_SUCCESS))
-            {
-                
-                s.Close();
-                return false;
+                // Send MAIL command and verify response
+                Senddata(s, string.Format("MAIL FROM:<{0}>\r\n", "testexample@mail.example"));
+                // A fixed sender address is used for the MAIL command.
+                if (!Check_Response(s, SMTPResponse.GENERIC_SUCCESS))
+                {
+                    
+                    s.Close();
+                    return false;
+                }
+
+                // The recipient check is the real test. A 250 here means the server accepted this
+                // address.
+                Senddata(s, string.Format("RCPT TO:<{0}>\r\n", address));
+                if (!Check_Response(s, SMTPResponse.GENERIC_SUCCESS))
+                {
+                    
+                    s.Close();
+                    return false;
+                }
+                // On success the session ends with QUIT before the socket is closed.
+                Senddata(s, "QUIT\r\n");
+                Check_Response(s, SMTPResponse.QUIT_SUCCESS);
+                return true;
             }
-            // On success the socket is left open and no QUIT is sent.
-            return true;
+            finally
+            {
+                s.Close();
+            }
             
         }
 	
@@ -1178,33 +1209,31 @@ namespace LizardFunctions
 
 
         /// <summary>
-        /// Reads whatever is waiting and compares the leading three-digit code with the expected
-        /// one. A reply split across packets, or a multi-line reply, is judged by its first chunk
-        /// only.
+        /// Reads one whole reply, however it is split across packets or lines, and compares its
+        /// leading three-digit code with the expected one.
         /// </summary>
         private static bool Check_Response(Socket s, SMTPResponse response_expected)
         {
             
-        	string szResponse;
+        	string szResponse = "";
         	// The first three characters of "250 OK" parse to 250.
         	int iResponseCode;
         
         	// Create an array of bytes (1024 of em) to receive the response
 	        byte[] bytes = new byte[1024];
         
-        	// Wait till there's something on the socket
-        	while (s.Available == 0)
+        	// Read until the reply is whole: its last line ends in CRLF and has a space, or
+        	// nothing, after the code ("250-" marks a line with more to follow). Each Receive
+        	// waits at most the socket's ReceiveTimeout; a closed connection gives false.
+        	while (!Regex.IsMatch(szResponse, @"(^|\n)\d{3}( [^\n]*)?\r\n$"))
         	{
-                // Polls every 100 ms with no timeout, so a server that never replies blocks the
-                // calling thread.
-                System.Threading.Thread.Sleep(100);
+                int received = s.Receive(bytes, 0, bytes.Length, SocketFlags.None);
+                if (received == 0)
+                    return false;
+
+        		// Convert the ASCII to a string
+        		szResponse += System.Text.Encoding.ASCII.GetString(bytes, 0, received);
         	}
-        
-        	// Receive it
-        	s.Receive(bytes, 0, s.Available, SocketFlags.None);
-        
-        	// Convert the ASCII to a string
-        	szResponse = System.Text.Encoding.ASCII.GetString(bytes);
             
         	// Get the return code which are the first three letters  
 
