@@ -13,6 +13,7 @@ namespace Tests
         public const string User = "rbuser", Password = "rbpass";
         public readonly string Root = Temp.Folder();
         public readonly string Host;
+        public readonly int Port;
 
         static readonly Lazy<FtpServer> instance = new Lazy<FtpServer>(() => new FtpServer());
         public static FtpServer Instance { get { return instance.Value; } }
@@ -21,7 +22,7 @@ namespace Tests
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            int port = Port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             Host = "127.0.0.1:" + port;
 

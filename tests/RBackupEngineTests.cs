@@ -2,7 +2,9 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -130,8 +132,8 @@ namespace Tests
         public RBNetTests()
         {
             App.ResetDatabase();
-            App.Sql("UPDATE SiteSettings SET Host = @host, UserName = @user, Password = @pass, Passive = 1",
-                "@host", server.Host, "@user", FtpServer.User, "@pass", FtpServer.Password);
+            App.Sql("UPDATE SiteSettings SET Host = '127.0.0.1', Port = @port, UserName = @user, Password = @pass, Passive = 1",
+                "@port", server.Port, "@user", FtpServer.User, "@pass", FtpServer.Password);
         }
 
         [Fact]
@@ -159,6 +161,12 @@ namespace Tests
             Assert.Equal("Server connection could not be established, see log for details.", error);
             Assert.True(File.Exists(marker));
             Assert.Equal(true, complete);
+            // A run that never reached the server keeps no backup date.
+            using (DBAccess db = new DBAccess(App.Folder, 1))
+                Assert.Null(db.LastBackupDate);
+
+            // The next run on the same instance tries to connect again.
+            Assert.Contains("The licence key is not valid", App.LogOf(() => net.Backup(0, false)));
         }
 
         [Fact]
@@ -197,6 +205,42 @@ namespace Tests
             Assert.False(result);
             Assert.Contains("File failed to upload," + file, log);
             Assert.Contains("The licence key is not valid", log);
+
+            // A file that is gone is not uploaded and leaves no record.
+            string gone = Path.Combine(Temp.Folder(), "gone.txt");
+            Assert.False(net.UploadFile(gone, "/", "secret", false, CompressionLevel.Normal));
+            using (DBAccess db = new DBAccess(App.Folder, 1))
+                Assert.Null(db.GetLocalFile(gone));
+        }
+
+        [Fact]
+        public void UploadAsksTheConfiguredPortForTls()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            App.Sql("UPDATE SiteSettings SET Port = @port, SSL = 1", "@port", ((IPEndPoint)listener.LocalEndpoint).Port);
+            string first = null;
+            Thread peer = new Thread(() =>
+            {
+                try
+                {
+                    using (TcpClient client = listener.AcceptTcpClient())
+                    using (StreamReader reader = new StreamReader(client.GetStream()))
+                    using (StreamWriter writer = new StreamWriter(client.GetStream()) { AutoFlush = true })
+                    {
+                        writer.Write("220 ready\r\n");
+                        first = reader.ReadLine();
+                    }
+                }
+                catch (SocketException) { }
+            });
+            peer.Start();
+
+            string file = Temp.File(Temp.Folder(), "tls.txt", "private");
+            Assert.False(new RBNet().UploadFile(file, "/", "secret", false, CompressionLevel.Normal));
+            peer.Join(5000);
+            listener.Stop();
+            Assert.Equal("AUTH TLS", first);
         }
 
         [Fact]
@@ -322,6 +366,7 @@ namespace Tests
         public void ChangeDirStructureCleanLocalPathAndFolderInformation()
         {
             Assert.Equal(@"C:\Data", Formatting.ChangeDirStructure("//PC/C/Data"));
+            Assert.Equal(@"D:\Data", Formatting.ChangeDirStructure("//Server/D/Data"));
             Assert.Equal("", Formatting.ChangeDirStructure("//PC"));
             Assert.Equal(@"C:\a\b", Formatting.CleanLocalPath(@"C:\\a\\b"));
             Assert.Equal(@"C:\Data", Formatting.FolderInformation(@"Backup (C:\Data)"));

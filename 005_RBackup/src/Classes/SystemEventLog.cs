@@ -16,6 +16,7 @@ namespace RBackup.Classes
 		public static void SystemEventLogEntry(string source, string errorMessage)
 		{
 			EventLogPermission LizardBackupLogPermission = new EventLogPermission(EventLogPermissionAccess.Instrument, ".");
+			EventLog myNewLog = null;
 			try
 			{
 				// Limits this call's permissions to Instrument access on the local machine until
@@ -23,7 +24,7 @@ namespace RBackup.Classes
 				LizardBackupLogPermission.PermitOnly();
 				if(EventLog.SourceExists(source)) 
 				{
-					EventLog myNewLog = new EventLog("System");
+					myNewLog = new EventLog("System");
 					myNewLog.Source = source;
 					myNewLog.WriteEntry(errorMessage, EventLogEntryType.Error);
 					myNewLog.Close();
@@ -38,6 +39,9 @@ namespace RBackup.Classes
 			}
 			finally
 			{
+				// A write that throws still releases the log.
+				if(myNewLog != null)
+					myNewLog.Close();
 				LizardBackupLogPermission = null;
 			}
 
@@ -49,12 +53,13 @@ namespace RBackup.Classes
 		public static void ApplicationEventLogEntry(string source, string errorMessage)
 		{
 			EventLogPermission LizardBackupLogPermission = new EventLogPermission(EventLogPermissionAccess.Instrument, ".");
+			EventLog myNewLog = null;
 			try
 			{
 				LizardBackupLogPermission.PermitOnly();
 				if(EventLog.SourceExists(source)) 
 				{
-					EventLog myNewLog = new EventLog("Application");
+					myNewLog = new EventLog("Application");
 					myNewLog.Source = source;
 					myNewLog.WriteEntry(errorMessage, EventLogEntryType.Error);
 					myNewLog.Close();
@@ -67,6 +72,9 @@ namespace RBackup.Classes
 			}
 			finally
 			{
+				// A write that throws still releases the log.
+				if(myNewLog != null)
+					myNewLog.Close();
 				LizardBackupLogPermission = null;
 			}
 

@@ -208,7 +208,7 @@ namespace RBackup.Client
             get
             {
                 // Connect builds the client only while m_Ftp is null. Once a client exists, this
-                // returns it as it is, even if it has since disconnected.
+                // returns it as it is; Connect itself replaces one that has disconnected.
                 if (m_Ftp == null)
                     Connect();
 
@@ -259,9 +259,9 @@ namespace RBackup.Client
         {
             try
             {
-                // The client is configured and logged in only once. Later calls skip straight to
-                // the Connected check.
-                if (m_Ftp == null)
+                // A new client is configured and logged in whenever there is none or the last one
+                // is no longer connected. Otherwise the call skips straight to the Connected check.
+                if (m_Ftp == null || !m_Ftp.Connected)
                 {
                     Xceed.Ftp.Licenser.LicenseKey = RBackLicenser.FTPLicenseKey;
 
@@ -468,8 +468,7 @@ namespace RBackup.Client
                                         {
                                             LogFile.WriteLn("File Upload Failed", itemToCopy.FullPath);
                                             // One failed upload marks the run as errored. This
-                                            // keeps the connection open in finally and stops
-                                            // LastBackupDate from being updated.
+                                            // stops LastBackupDate from being updated.
                                             m_ErrorOccurred = true;
                                         }
 
@@ -518,7 +517,11 @@ namespace RBackup.Client
                     }
                 }
                 else
+                {
+                    // A run that never reached the server is an error, so no backup date is kept.
+                    m_ErrorOccurred = true;
                     errorOccured.Invoke(true, "Server connection could not be established, see log for details.", null);
+                }
 
                 m_BackupComplete = true;
             }
@@ -535,10 +538,8 @@ namespace RBackup.Client
             }
             finally
             {
-                // Disconnect is skipped when an error occurred, so the client stays connected
-                // after a failed run.
-                if (!m_ErrorOccurred)
-                    Disconnect();
+                // The client is disconnected after every run, failed or not.
+                Disconnect();
                 ass.RunAutoStart();
                 ass.Dispose();
             }
@@ -576,6 +577,8 @@ namespace RBackup.Client
             fso.FileSize = (int)totalFileCount;
             m_AllowResume = allowResume;
             m_pCount = 0;
+            // Each run starts without the error of an earlier one.
+            m_ErrorOccurred = false;
             try
             {
                 // The backup runs synchronously on the caller's thread, so the service log line is
@@ -723,9 +726,9 @@ namespace RBackup.Client
 
                                 fso.Value = (int)totalBytesRead;
                                 fileProgress.Invoke(fso, false, null);
-                                // Progress here counts the encoded bytes received, not restored
-                                // file bytes.
-                                this.FtpfileProgress(totalBytesRead, ds.Length);
+                                // Progress here counts the encoded bytes received against the
+                                // stored size of the file.
+                                this.FtpfileProgress(totalBytesRead, fso.FileSize);
                             }
 
                             //give a chance for events to be processed, like user pressing cancel
@@ -1048,8 +1051,12 @@ namespace RBackup.Client
             {
                 DoRestore(c_restoreInfo.FileList, c_restoreInfo.LocalDirectory);
             }
-            catch
-            { }
+            catch (Exception Ex)
+            {
+                // A failure ends the restore: it is logged and reported as not complete.
+                LogFile.WriteLn(Ex.Source, Ex.Message);
+                restoreComplete.Invoke(false, null);
+            }
         }
 
         public string createDirectory(string newDirectory, string rootFolder)
@@ -1079,7 +1086,7 @@ namespace RBackup.Client
                 try
                 {
                     //* build the ftp url
-                    ftpRequest = (FtpWebRequest)WebRequest.Create("ftp://" + site.Host + nextDir);
+                    ftpRequest = (FtpWebRequest)WebRequest.Create("ftp://" + site.Host + ":" + site.Port + nextDir);
 
                     //* build the credentials
                     ftpRequest.Credentials =
@@ -1118,7 +1125,7 @@ namespace RBackup.Client
             //used to make dateTime static, eg. 09:08:30:7747690
             long dTimeBinary = 0;
 
-            ftpUrl = site.Host;
+            ftpUrl = site.Host + ":" + site.Port;
 
             if (File.Exists(file))
             {
@@ -1134,6 +1141,7 @@ namespace RBackup.Client
                     + oFileInfo.Name.ToString()));
                 oFtp.Credentials = new NetworkCredential(site.UserName, site.Password);
                 oFtp.UsePassive = site.Passive;
+                oFtp.EnableSsl = site.ssl;
                 // KeepAlive is false, so each upload opens and closes its own control connection.
                 oFtp.KeepAlive = false;
                 oFtp.Method = WebRequestMethods.Ftp.UploadFile;
@@ -1193,12 +1201,16 @@ namespace RBackup.Client
                             Thread.Sleep(1);
                         }
                     }
+                    // An empty file sends no block, so it is complete once its streams have closed.
+                    if (fileSize == 0)
+                        bSucess = true;
                 }
                 catch (Exception ex)
                 {
-                    // Transfer errors are logged only. The result stays as set by the byte count
-                    // reached so far.
+                    // A transfer error, even one when the streams close after the last byte, fails
+                    // the upload.
                     LogFile.WriteLn("NB File Uploaded - Main catch - ", ex.Message + " " + ftpUrl + remotePath);
+                    bSucess = false;
                 }
                 finally
                 {
@@ -1213,7 +1225,8 @@ namespace RBackup.Client
                 }
             }
             else
-                bSucess = true;
+                // A file that is gone by now is not uploaded, and no record is written for it.
+                bSucess = false;
 
             string dbPathname = string.Empty;
 
@@ -1487,7 +1500,7 @@ namespace RBackup.Client
                         if (fList.FileType == RemoteFile.RemoteFileType.Dir)
                             if (!fList.FileName.Equals(".") && !fList.FileName.Equals(".."))
                             {
-                                String newFolder = remPath + @"\" + fList.FileName + @"\";
+                                String newFolder = remPath + "/" + fList.FileName + "/";
 
                                 try
                                 {
@@ -1598,9 +1611,9 @@ namespace RBackup.Client
         private void FtpfileProgress(long iValue, long iTotal)
         {
             FileSizeObject fso = new FileSizeObject();
-            // Values are parsed as int, so transfer sizes above int.MaxValue throw here.
-            fso.FileSize = int.Parse(iTotal.ToString());
-            fso.Value = int.Parse(iValue.ToString());
+            // The size is kept whole; the value is narrowed to int like the other progress values.
+            fso.FileSize = iTotal;
+            fso.Value = (int)iValue;
 
             ftpProgress.Invoke(fso, null);
 

@@ -41,12 +41,14 @@ namespace RBackup.Text
             String retVal = "";
             String opVal = Path.Replace("/","\\");
 
-           // This drops the first five characters and puts a colon after the drive letter. For
-           // example, "//PC/C/Data" becomes "\\PC\C\Data", then "C\Data", then "C:\Data". Input of
-           // five characters or fewer gives "".
-           if (opVal.Length > 5)
+           // This drops "\\" with the host or root folder name and the separator after it, then
+           // puts a colon after the drive letter. For example, "//PC/C/Data" becomes
+           // "\\PC\C\Data", then "C\Data", then "C:\Data". Input with nothing after the host
+           // gives "".
+           int start = opVal.IndexOf("\\", 2) + 1;
+           if (start > 0 && opVal.Length > start)
             {
-                retVal = opVal.Substring(5);
+                retVal = opVal.Substring(start);
                 retVal = retVal.Insert(1, ":");
             }
             else {

@@ -29,9 +29,8 @@ namespace RBackup.Classes.Net
 
 
 		/// <summary>
-		/// Returns true unless the reported flags equal exactly INTERNET_CONNECTION_OFFLINE. A
-		/// combined state such as 0x22 (LAN with OFFLINE) still gives true, and so does 0 when no
-		/// flag is set.
+		/// Returns true when wininet reports a connection and the OFFLINE flag is not among the
+		/// reported flags.
 		/// </summary>
 		public static bool CheckInternetConnection()
 		{
@@ -39,7 +38,7 @@ namespace RBackup.Classes.Net
 			InternetConnectionState stateFlags = 0;
 			int returnValue = InternetGetConnectedState(ref stateFlags, 0);
 
-			if(stateFlags != InternetConnectionState.INTERNET_CONNECTION_OFFLINE)
+			if(returnValue != 0 && (stateFlags & InternetConnectionState.INTERNET_CONNECTION_OFFLINE) == 0)
 			{
 				internetFlag = true;
 			}
@@ -58,14 +57,19 @@ namespace RBackup.Classes.Net
 	{
 		/// <summary>
 		/// Returns true only when the name resolves through DNS. Any exception during lookup, such
-		/// as an unknown host, is swallowed and gives false.
+		/// as an unknown host, is swallowed and gives false. The raw ICMP socket, which only an
+		/// administrator may open, is closed again, and a refusal of it does not stop the lookup.
 		/// </summary>
 		public static bool FindServer(string serverName)
 		{
 			IPHostEntry hostEntry = new IPHostEntry();
 			bool discovered = false;
-			Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Raw, ProtocolType.Icmp);
-			socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, 500);
+			try
+			{
+				using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Raw, ProtocolType.Icmp))
+					socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, 500);
+			}
+			catch (SocketException) { }
 				
 			try
 			{
