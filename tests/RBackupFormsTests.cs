@@ -116,7 +116,7 @@ namespace Tests
 
             // No service manager here: the dialog offers to start the service, then cannot find it.
             List<string> boxes = UI.AnswerMessageBoxes(Get<Button>("btnOK").PerformClick,
-                DialogResult.No, DialogResult.OK);
+                DialogResult.Yes, DialogResult.OK);
 
             Assert.Equal(new[] {
                 "RBack Service Controller: The RBack Service is not running, Would you like to start it now ?",
@@ -125,6 +125,23 @@ namespace Tests
             Assert.True(saved.Enabled && saved.Monthly && saved.Mon && saved.Sun);
             Assert.Equal("07:30", saved.ScheduleTime);
             Assert.True(raised);
+            Assert.True(dialog.IsDisposed);
+            // The status window shown while starting the service is closed again.
+            Assert.Empty(Application.OpenForms.OfType<frmStatus>());
+        }
+
+        [Fact]
+        public void OkSavesADisabledScheduleWithoutADay()
+        {
+            Open(1, new ScheduleItem { ScheduleTime = "01:00" });
+            bool? raised = null;
+            dialog.schStatus += (status, serviceStatus, firstRun, e) => raised = status;
+
+            List<string> boxes = UI.AnswerMessageBoxes(Get<Button>("btnOK").PerformClick,
+                DialogResult.No, DialogResult.OK);
+
+            Assert.DoesNotContain(boxes, b => b.StartsWith("Schedule Error"));
+            Assert.False(raised);
             Assert.True(dialog.IsDisposed);
         }
 
@@ -184,16 +201,30 @@ namespace Tests
             SetEveryControl("Copying", 5, true);
             Assert.True(Shows("Copying", 5, true));
 
-            Thread worker = new Thread(() => SetEveryControl("Worker", 7, false));
+            // Whatever thread calls, the controls change on the window's own thread.
+            int uiThread = Thread.CurrentThread.ManagedThreadId;
+            List<int> changedOn = new List<int>();
+            EventHandler record = (s, e) => changedOn.Add(Thread.CurrentThread.ManagedThreadId);
+            Get<Panel>("panelProgress").VisibleChanged += record;
+            Get<Button>("btnCancel").VisibleChanged += record;
+            Thread worker = new Thread(() => { SetEveryControl("Worker", 7, false); status.cancelButton(false); });
             worker.Start();
-            UI.WaitFor(() => Shows("Worker", 7, false));
+            UI.WaitFor(() => Shows("Worker", 7, false) && !Get<Button>("btnCancel").Visible);
+            Assert.Equal(new[] { uiThread, uiThread }, changedOn);
 
             status.fileNameCopying(null);
             status.fileSizeCopied("");
             Assert.Equal("", Get<Label>("lblFile").Text + Get<Label>("lblSize").Text);
+        }
 
-            status.cancelButton(false);
-            Assert.False(Get<Button>("btnCancel").Visible);
+        [Fact]
+        public void PaintingRunsNoPostedCallback()
+        {
+            bool ran = false;
+            status.BeginInvoke(new MethodInvoker(() => ran = true));
+            status.Refresh();
+            Assert.False(ran);
+            UI.WaitFor(() => ran);
         }
 
         [Fact]

@@ -468,11 +468,11 @@ namespace RBackup
 			bool serviceRunning = false;
 			
 			//error checking
-			if (site.FolderLayout > 0)
+			if (site.FolderLayout > 0 && chkEnable.Checked)
 			{
-				// Only layouts other than 0 need this check. A save is refused when Monthly is
-				// off, the frequency is not Daily (index 1, or -1 when nothing is selected) and no
-				// weekday is ticked.
+				// Only an enabled schedule on a layout other than 0 needs this check. A save is
+				// refused when Monthly is off, the frequency is not Daily (index 1, or -1 when
+				// nothing is selected) and no weekday is ticked.
 				if (chkMonthly.Checked == false && cmbFrequency.SelectedIndex != 0 && chkMon.Checked == false && 
 					chkTue.Checked == false && chkWed.Checked == false && chkThu.Checked == false && 
 					chkFri.Checked == false && chkSat.Checked == false && chkSun.Checked == false)
@@ -576,6 +576,9 @@ namespace RBackup
 			}
 			catch
 			{
+				// The status window is closed on this path too. The controller is left to its
+				// finalizer, since its Dispose may be what failed.
+				statusForm.Close();
 				MessageBox.Show("There was a problem finding the RBack Service.", "RBack Service Controller Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return result;
 			}
@@ -797,6 +800,13 @@ namespace RBackup
 				catch (Exception e)
 				{
 					SystemEventLog.SystemEventLogEntry("RBack", e.Source + ": " + e.Message);
+				}
+				finally
+				{
+					// Every path out of the restart closes the status window and releases the
+					// controller.
+					statusForm.Close();
+					sc1.Dispose();
 				}
 			}
 

@@ -6,9 +6,9 @@ using System.ComponentModel;
 namespace RBackup
 {
 	/// <summary>
-	/// Status window that worker threads drive through the public delegate fields below. Most
-	/// targets post themselves to the UI thread with BeginInvoke, so the call returns before the
-	/// control has changed.
+	/// Status window that worker threads drive through the public delegate fields below. Every
+	/// target called from another thread posts itself to the UI thread with BeginInvoke, so the
+	/// call returns before the control has changed.
 	/// </summary>
 	public class frmStatus : System.Windows.Forms.Form
 	{
@@ -393,6 +393,15 @@ namespace RBackup
 		/// </summary>
 		private void EnableProgressControl(bool enable)
 		{
+			if (this.InvokeRequired == true)
+			{
+				// this called by other thread
+				EnableProgressLevel ep = new EnableProgressLevel(EnableProgressControl);
+				object[] pList = { enable };
+				this.BeginInvoke(ep, pList);
+				return;
+			}			
+
 			if (enable == true)
 			{
 				panelLabel.Visible = false;
@@ -493,7 +502,8 @@ namespace RBackup
 
 		private void frmStatus_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
 		{
-			System.Windows.Forms.Application.DoEvents();
+			// Painting runs no other messages: callbacks posted by workers wait for the message
+			// loop.
 		}
 
 		/// <summary>
@@ -507,6 +517,15 @@ namespace RBackup
 		
 		private void ShowCancelButton(bool show)
 		{
+			if (this.InvokeRequired == true)
+			{
+				// this called by other thread
+				CancelButtonShow cb = new CancelButtonShow(ShowCancelButton);
+				object[] pList = { show };
+				this.BeginInvoke(cb, pList);
+				return;
+			}			
+
 			btnCancel.Visible = show;
 		}
 	}
