@@ -62,26 +62,46 @@ namespace Tests
             Assert.Empty(reported);
         }
 
-        [Fact]
-        public void SelectingAFolderLoadsItsFoldersAndReportsAPathThatExists()
+        /// <summary>
+        /// Expanding a node reads the level below its children: the walk stops above the folder,
+        /// so its only subfolder is shown but not yet read.
+        /// </summary>
+        TreeNode ShowOnlySubfolder(string folder)
         {
-            string folder = Temp.Folder();
-            Directory.CreateDirectory(Path.Combine(folder, "alpha", "deep"));
-            // Expanding a node reads the level below its children: the walk stops above the
-            // folder, so "alpha" is shown but not yet read.
             TreeNode node = SelectRoot();
             foreach (string name in folder.Split('/').Where(n => n.Length > 0))
             {
                 node.Expand();
                 node = node.Nodes.Cast<TreeNode>().First(n => n.Text == name);
             }
-            TreeNode alpha = node.Nodes.Cast<TreeNode>().Single();
+            return node.Nodes.Cast<TreeNode>().Single();
+        }
+
+        [Fact]
+        public void SelectingAFolderLoadsItsFoldersAndReportsAPathThatExists()
+        {
+            string folder = Temp.Folder();
+            Directory.CreateDirectory(Path.Combine(folder, "alpha", "deep"));
+            TreeNode alpha = ShowOnlySubfolder(folder);
             Assert.Empty(alpha.Nodes);
 
             tree.SelectedNode = alpha;
             tree.SelectedNode = alpha.Nodes.Cast<TreeNode>().Single();
             Assert.Equal(new[] { Path.Combine(folder, "alpha"), Path.Combine(folder, "alpha", "deep") }, reported.Skip(reported.Count - 2));
             Assert.All(reported, path => Assert.True(Directory.Exists(path), path));
+        }
+
+        [Fact]
+        public void AFolderThatCannotBeReadIsStillReported()
+        {
+            string folder = Temp.Folder();
+            Directory.CreateDirectory(Path.Combine(folder, "gone"));
+            TreeNode gone = ShowOnlySubfolder(folder);
+            Directory.Delete(Path.Combine(folder, "gone"));
+
+            tree.SelectedNode = gone;
+            Assert.Equal(Path.Combine(folder, "gone"), reported.Last());
+            Assert.Equal(Cursors.Default, view.Cursor);
         }
 
         [Fact]
