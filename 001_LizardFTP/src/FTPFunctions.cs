@@ -53,7 +53,6 @@ namespace LizardFTP
 			{
 				//Begin downloading
 				Stream responseStream = response.GetResponseStream();
-				StreamReader reader = new StreamReader(responseStream);
 				// FileMode.Create replaces any existing local file, and only once the server has
 				// answered; failures in this method reach the caller.
 				writeStream = new FileStream(localFilePath, FileMode.Create);
@@ -114,7 +113,7 @@ namespace LizardFTP
 			requestFileUpload.ContentLength = toUpload.Length;
 			
 			//The buffer size is set to 2kb
-			int buffLength = 2048;
+			int buffLength = bufferSize;
 			byte[] buff = new byte[buffLength];
 			int contentLen;
 			
@@ -500,10 +499,10 @@ namespace LizardFTP
 			requestDir.Credentials = new NetworkCredential(UserName, Password);
 
 			//Executes Request
-			FtpWebResponse responseFileDelete =
+			FtpWebResponse responseMakeDir =
 				(FtpWebResponse)requestDir.GetResponse();
 
-			responseFileDelete.Close();
+			responseMakeDir.Close();
 
 		}
 
