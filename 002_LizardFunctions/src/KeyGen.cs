@@ -43,17 +43,17 @@ namespace LizardFunctions
                 // Character codes are drawn from 97 up to, but not including, 122.
                 intValue = NextSecureInt(97, 122);
 
-                strCharacter = strCharacter + Convert.ToChar(Convert.ToInt32(intValue));
+                strCharacter = strCharacter + Convert.ToChar(intValue);
             }
 
             if (lowerCase)
             {
                 // The letters are already lower-case, so only the upper-case branch changes them.
-                return strCharacter.ToString().ToLower();
+                return strCharacter.ToLower();
             }
             else
             {
-                return strCharacter.ToString().ToUpper();
+                return strCharacter.ToUpper();
             }
         }
 
@@ -88,7 +88,7 @@ namespace LizardFunctions
                 value = BitConverter.ToUInt32(buffer, 0);
             } while (value >= limit);
             // The result stays below maxValue, so the cast back to int cannot overflow.
-            return (int)((long)minValue + (long)(value % range));
+            return (int)(minValue + (long)(value % range));
         }
 
         /// <summary>
@@ -107,17 +107,17 @@ namespace LizardFunctions
 
             for (int i = 0; i <= b.Length - 1; ++i)
             {
-                int code = Convert.ToInt32(b.GetValue(i));
+                int code = b[i];
 
                 // Printable ASCII from 33 to 126 is used as a character. Any other byte is written
                 // as its decimal digits, so the result can contain punctuation and digits as well
                 // as letters.
                 if (code > 32 & code < 127)
-                    add = (Convert.ToChar(code)).ToString();
+                    add = Convert.ToChar(code).ToString();
                 else
-                    add = (code).ToString();
+                    add = code.ToString();
 
-                result += add.ToString();
+                result += add;
             }
             return result;
         }
