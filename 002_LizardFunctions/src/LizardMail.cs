@@ -1120,14 +1120,13 @@ namespace LizardFunctions
             // preference or, when the domain has no MX record, the domain itself, and goes
             // through HELO, MAIL and RCPT. The address counts as valid only if RCPT TO gets 250.
             // No mail is sent.
-            string strEmail = address;
-            string[] HostArray = strEmail.Split('@');
+            string[] HostArray = address.Split('@');
             // Takes the part after the first '@'. An address with no '@' throws
             // IndexOutOfRangeException here.
-            string strPingResponse = HostArray[1];
-            MxRecord mx = new LookupClient().Query(strPingResponse, QueryType.MX).Answers.MxRecords()
+            string strDomain = HostArray[1];
+            MxRecord mx = new LookupClient().Query(strDomain, QueryType.MX).Answers.MxRecords()
                 .OrderBy(r => r.Preference).FirstOrDefault();
-            IPHostEntry hostEntry = Dns.Resolve(mx != null ? mx.Exchange.Value : strPingResponse);
+            IPHostEntry hostEntry = Dns.Resolve(mx != null ? mx.Exchange.Value : strDomain);
             // Only the first resolved address is tried, and connection failures throw rather than
             // returning false.
             IPEndPoint endPoint = new IPEndPoint(hostEntry.AddressList[0], 25);
