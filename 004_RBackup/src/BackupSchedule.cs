@@ -115,7 +115,7 @@ namespace RBackup
 			this.btnCancel.Name = "btnCancel";
 			this.btnCancel.TabIndex = 1;
 			this.btnCancel.Text = "Cancel";
-			this.btnCancel.Click += new System.EventHandler(this.button1_Click);
+			this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
 			// 
 			// groupBox1
 			// 
@@ -456,7 +456,7 @@ namespace RBackup
 		/// <summary>
 		/// Cancel only hides the dialog, so nothing is saved and the form instance stays alive.
 		/// </summary>
-		private void button1_Click(object sender, System.EventArgs e)
+		private void btnCancel_Click(object sender, System.EventArgs e)
 		{
 			this.Hide();
 		}
