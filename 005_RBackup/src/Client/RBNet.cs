@@ -163,7 +163,7 @@ namespace RBackup.Client
             }
         }
 
-        private bool GetFtpSendTeleInterruptSignal
+        private bool GetFtpSendTelnetInterruptSignal
         {
             get
             {
@@ -284,7 +284,7 @@ namespace RBackup.Client
                         m_Ftp.KeepAliveInterval = this.GetFtpKeepAliveInterval;
 
                     m_Ftp.PassiveTransfer = site.Passive;
-                    m_Ftp.SendTelnetInterruptSignal = GetFtpSendTeleInterruptSignal;
+                    m_Ftp.SendTelnetInterruptSignal = GetFtpSendTelnetInterruptSignal;
                     m_Ftp.SendTypeCommand = GetFtpSendTypeCommand;
                     m_Ftp.Connect(site.Host, site.Port);
 
@@ -335,7 +335,7 @@ namespace RBackup.Client
         {
             Xceed.Compression.Licenser.LicenseKey = RBackLicenser.ZIPLicenseKey;
             FileSizeObject totalCount = new FileSizeObject();
-            AutoStartStop ass = new AutoStartStop();
+            AutoStartStop ats = new AutoStartStop();
             string rootFolder = "";
             int pos = 0;
             LogFile.WriteLn("Retrieving a list of folders and files", "");
@@ -366,8 +366,8 @@ namespace RBackup.Client
             {
                 if (Connect())
                 {
-                    ass.HasCompleted += new AutoStartStop.Exited(ats_HasCompleted);
-                    ass.RunAutoStop();
+                    ats.HasCompleted += new AutoStartStop.Exited(ats_HasCompleted);
+                    ats.RunAutoStop();
 
                     // The root folder depends on the schedule and the last backup date, so it is
                     // chosen once per run. Every file in this run goes under the same day or month
@@ -540,8 +540,8 @@ namespace RBackup.Client
             {
                 // The client is disconnected after every run, failed or not.
                 Disconnect();
-                ass.RunAutoStart();
-                ass.Dispose();
+                ats.RunAutoStart();
+                ats.Dispose();
             }
 
             // LastBackupDate is written only after a complete, error-free run. GetSiteRootFolder
@@ -1138,7 +1138,7 @@ namespace RBackup.Client
 
                 FtpWebRequest oFtp = (FtpWebRequest)WebRequest.Create(new Uri(
                     "ftp://" + ftpUrl + "/" + remotePath + "/"
-                    + oFileInfo.Name.ToString()));
+                    + oFileInfo.Name));
                 oFtp.Credentials = new NetworkCredential(site.UserName, site.Password);
                 oFtp.UsePassive = site.Passive;
                 oFtp.EnableSsl = site.ssl;
@@ -1149,9 +1149,7 @@ namespace RBackup.Client
                 oFtp.ContentLength = oFileInfo.Length;
                 fileSize = oFileInfo.Length;
 
-                int BLOCK_SIZE = BUFFER_SIZE;
-
-                byte[] buff = new Byte[BLOCK_SIZE];
+                byte[] buff = new Byte[BUFFER_SIZE];
                 int contentLen;
                 fso.FileSize = (int)fileSize;
                 fso.Value = 0;
@@ -1172,7 +1170,7 @@ namespace RBackup.Client
                     {
                         // * read the file in chunks and write them to the request stream
                         // * until there is nothing left to read...
-                        while ((contentLen = fs.Read(buff, 0, BLOCK_SIZE)) > 0)
+                        while ((contentLen = fs.Read(buff, 0, BUFFER_SIZE)) > 0)
                         {
                             compress.Write(buff, 0, contentLen);
                             // Flushing after every block pushes compressed data on to the
