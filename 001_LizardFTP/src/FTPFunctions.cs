@@ -68,9 +68,6 @@ namespace LizardFTP
 					writeStream.Write(buffer, 0, bytesRead);
 
 				} while (bytesRead != 0);
-
-				responseStream.Close();
-				writeStream.Flush();
 			}
 			finally
 			{
@@ -133,10 +130,6 @@ namespace LizardFTP
 						strm.Write(buff, 0, contentLen);
 						contentLen = fs.Read(buff, 0, buffLength);
 					}
-					
-					//Close the file stream
-					strm.Close();
-					fs.Close();
 				}
 			} catch (Exception ex) {
 				// Only failures from the request stream onward land here, and the caller must read

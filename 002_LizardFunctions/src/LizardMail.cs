@@ -1146,8 +1146,6 @@ namespace LizardFunctions
                 // The server must greet with 220 before any command is sent.
                 if (!Check_Response(s, SMTPResponse.CONNECT_SUCCESS))
                 {
-                    
-                    s.Close();
                     return false;
                 }
 
@@ -1156,8 +1154,6 @@ namespace LizardFunctions
                 // Dns.GetHostName gives the local machine name that is sent in HELO.
                 if (!Check_Response(s, SMTPResponse.GENERIC_SUCCESS))
                 {
-                    
-                    s.Close();
                     return false;
                 }
 
@@ -1166,8 +1162,6 @@ namespace LizardFunctions
                 // A fixed sender address is used for the MAIL command.
                 if (!Check_Response(s, SMTPResponse.GENERIC_SUCCESS))
                 {
-                    
-                    s.Close();
                     return false;
                 }
 
@@ -1176,8 +1170,6 @@ namespace LizardFunctions
                 Senddata(s, string.Format("RCPT TO:<{0}>\r\n", address));
                 if (!Check_Response(s, SMTPResponse.GENERIC_SUCCESS))
                 {
-                    
-                    s.Close();
                     return false;
                 }
                 // On success the session ends with QUIT before the socket is closed.

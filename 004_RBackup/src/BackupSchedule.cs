@@ -794,7 +794,6 @@ namespace RBackup
 						sc1.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
 					}
 
-					statusForm.Close();
 					return true; 
 				}
 				catch (Exception e)
